@@ -1,0 +1,19 @@
+using System.CodeDom.Compiler;
+using System.Runtime.CompilerServices;
+
+namespace VectorPrint2024.Properties
+{
+	[CompilerGenerated]
+	[GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
+	internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase
+	{
+		private static Settings defaultInstance = (Settings)global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings());
+        public static Settings Default
+		{
+			get
+			{
+				return defaultInstance;
+			}
+		}
+	}
+}
