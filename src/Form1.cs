@@ -147,6 +147,7 @@ namespace VectorPrint2024
             }
             strFormatCenter.LineAlignment = StringAlignment.Center;
             strFormatCenter.Alignment = StringAlignment.Center;
+            strFormatCenter.FormatFlags = StringFormatFlags.NoClip;
             SizeF recString;
 
             foreach (Dato item in objDatos.dato)
