@@ -15,7 +15,7 @@ sleep 1
 (cd "$exe" && LD_LIBRARY_PATH=$raiz/stubs/winspool exec mono VectorPrint2024.exe >/tmp/vectorprint-pruebas.log 2>&1) & pid=$!
 trap 'kill $pid $otros 2>/dev/null; wait' EXIT
 puerto() { (echo >/dev/tcp/localhost/50001) 2>/dev/null; }
-for i in $(seq 100); do puerto && break; sleep 0.2; done
+for n in $(seq 100); do puerto && break; sleep 0.2; done
 
 pasan=0; fallan=0
 comprobar() { # comprobar "what" COMMAND...: counts the check
