@@ -14,25 +14,25 @@ namespace VectorPrint2024.Clases
             public string pDataType;
         }
 
-        [DllImport("winspool.Drv", EntryPoint = "OpenPrinterA", CharSet = CharSet.Ansi, SetLastError = true)]
+        [DllImport("winspool.Drv", EntryPoint = "OpenPrinterA", CharSet = CharSet.Ansi)]
         public static extern bool OpenPrinter(string szPrinter, out IntPtr hPrinter, IntPtr pd);
 
-        [DllImport("winspool.Drv", EntryPoint = "ClosePrinter", SetLastError = true)]
+        [DllImport("winspool.Drv")]
         public static extern bool ClosePrinter(IntPtr hPrinter);
 
-        [DllImport("winspool.Drv", EntryPoint = "StartDocPrinterA", CharSet = CharSet.Ansi, SetLastError = true)]
+        [DllImport("winspool.Drv", EntryPoint = "StartDocPrinterA", CharSet = CharSet.Ansi)]
         public static extern bool StartDocPrinter(IntPtr hPrinter, int level, [In] DOCINFOA di);
 
-        [DllImport("winspool.Drv", EntryPoint = "EndDocPrinter", SetLastError = true)]
+        [DllImport("winspool.Drv")]
         public static extern bool EndDocPrinter(IntPtr hPrinter);
 
-        [DllImport("winspool.Drv", EntryPoint = "StartPagePrinter", SetLastError = true)]
+        [DllImport("winspool.Drv")]
         public static extern bool StartPagePrinter(IntPtr hPrinter);
 
-        [DllImport("winspool.Drv", EntryPoint = "EndPagePrinter", SetLastError = true)]
+        [DllImport("winspool.Drv")]
         public static extern bool EndPagePrinter(IntPtr hPrinter);
 
-        [DllImport("winspool.Drv", EntryPoint = "WritePrinter", SetLastError = true)]
+        [DllImport("winspool.Drv")]
         public static extern bool WritePrinter(IntPtr hPrinter, IntPtr pBytes, int dwCount, out int dwWritten);
 
         public static bool SendStringToPrinter(string szPrinterName, string szString)
