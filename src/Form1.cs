@@ -297,7 +297,7 @@ namespace VectorPrint2024
 
             char char27 = (char)27;
 
-            string OPEN_DRAWER = char27 + "p" + string.Empty + "%" + "ɐ";
+            string OPEN_DRAWER = char27 + "p" + "\0" + "%" + "ú";
 
             RawPrinterHelper.SendStringToPrinter(strNombreImpresora, OPEN_DRAWER);
 

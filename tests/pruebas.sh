@@ -84,8 +84,8 @@ comprobar "texto o vacio: 200 sin imprimir, y el siguiente imprime" eval '[ "$a"
 
 # cash drawer
 enviar "$(ticket "rollo 80mm" Cocina "$(i text Antes)" "$(i CAJON "")" "$(i text Despues)")"
-for f in $nuevos; do if [ "$(head -c 2 "$TICKETS/$f")" = $'\ep' ]; then crudo=$f; else impreso=$f; fi; done
-comprobar "CAJON: ESC p en crudo en la misma cola, y el ticket entero" eval \
+for f in $nuevos; do if cmp -s "$TICKETS/$f" <(printf '\ep\0%%\372'); then crudo=$f; else impreso=$f; fi; done
+comprobar "CAJON: ESC p 0 37 250 en crudo en la misma cola, y el ticket entero" eval \
     '[ $(wc -w <<< "$nuevos") = 2 ] && [[ $crudo == Cocina-* && $impreso == Cocina-* ]] && [ "$(echo $(texto $impreso))" = "Antes Despues" ]'
 
 # tray and window

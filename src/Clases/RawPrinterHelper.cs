@@ -40,7 +40,7 @@ namespace VectorPrint2024.Clases
             IntPtr hPrinter;
             int dwWritten = 0;
             bool bSuccess = false;
-            byte[] bytes = Encoding.Default.GetBytes(szString);
+            byte[] bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(szString);
             IntPtr pBytes = Marshal.AllocCoTaskMem(bytes.Length);
             Marshal.Copy(bytes, 0, pBytes, bytes.Length);
             DOCINFOA di = new DOCINFOA();
