@@ -31,7 +31,7 @@ namespace VectorPrint2024
             notifyIcon1.ShowBalloonTip(500);
         }
 
-        private void responseHandler(string sRespuesta)
+        private int responseHandler(string sRespuesta)
         {
             try
             {
@@ -49,7 +49,9 @@ namespace VectorPrint2024
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                return 500;
             }
+            return 200;
         }
 
         async void ListenAsync()
@@ -74,8 +76,7 @@ namespace VectorPrint2024
                     body = reader.ReadToEnd();
                 }
                 Console.WriteLine(body);
-                responseHandler(body);
-                int responseStatus = 200;
+                int responseStatus = responseHandler(body);
                 string responseString = "Hola mundo";
 
                 var response = context.Response;
@@ -90,6 +91,7 @@ namespace VectorPrint2024
                 response.StatusCode = responseStatus;
 
                 response.OutputStream.Write(buffer, 0, buffer.Length);
+                response.Close();
             }
         }
 

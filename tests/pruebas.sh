@@ -79,8 +79,10 @@ comprobar "LOGO sin logo.bmp imprime el resto" eval '! grep -aq "/ImageType 1" $
 # a body that is not a ticket
 enviar "hola"; a=$codigo$nuevos
 enviar ""; b=$codigo$nuevos
+u=http://localhost:50001/; dos=$(curl -s -m 5 -d "" $u --next -m 5 -d "" $u) # one connection
 enviar "$(ticket "rollo 80mm" "" "$(i text Siguiente)")"
-comprobar "texto o vacio: 200 sin imprimir, y el siguiente imprime" eval '[ "$a" = 200 ] && [ "$b" = 200 ] && [ "$(texto $nuevos)" = Siguiente ]'
+comprobar "texto 500, vacio 200 (dos seguidos), sin imprimir; el siguiente imprime" eval \
+    '[ "$a" = 500 ] && [ "$b" = 200 ] && [ "$dos" = "Hola mundoHola mundo" ] && [ "$(texto $nuevos)" = Siguiente ]'
 
 # cash drawer
 enviar "$(ticket "rollo 80mm" Cocina "$(i text Antes)" "$(i CAJON "")" "$(i text Despues)")"
