@@ -286,7 +286,10 @@ namespace VectorPrint2024
                     else
                     {
                         e.Graphics.DrawString(texto[0], font, Brushes.Black, 0, yPos, new StringFormat());
-                        e.Graphics.DrawString(texto[1], font, Brushes.Black, ancho - e.Graphics.MeasureString(texto[1], font).Width, yPos, new StringFormat());
+                        if (texto.Length > 1)
+                        {
+                            e.Graphics.DrawString(texto[1], font, Brushes.Black, ancho - e.Graphics.MeasureString(texto[1], font).Width, yPos, new StringFormat());
+                        }
                     }
                     yPos += (int)(font.Size + font.Size / 2f);
                 }
