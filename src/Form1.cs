@@ -180,6 +180,7 @@ namespace VectorPrint2024
                         Image image = Image.FromFile(Application.StartupPath + "/logo.bmp");
                         int height = image.Height * ancho / image.Width;
                         e.Graphics.DrawImage(image, 0, yPos, ancho, height);
+                        image.Dispose();
                         yPos += height + ((int)(font.Size + font.Size / 2f));
                     }
                 }
@@ -188,6 +189,7 @@ namespace VectorPrint2024
                     Image image = GenerateQRCode(item.value);
                     int height = image.Height * ancho / image.Width;
                     e.Graphics.DrawImage(image, 0, yPos, ancho, height);
+                    image.Dispose();
                     yPos += height + ((int)(font.Size + font.Size / 2f));
                     Console.WriteLine("Y = "+ yPos.ToString()+ " height = " + height.ToString()+ " width = " + ancho.ToString());
                 }
@@ -343,6 +345,7 @@ namespace VectorPrint2024
             QRCode qrCode = new QRCode(qrCodeData);
             Bitmap bitMap = qrCode.GetGraphic(20);
             bitMap.Save(Application.StartupPath + "/qr.png", System.Drawing.Imaging.ImageFormat.Bmp);
+            bitMap.Dispose();
             using (Image imagenArchivo = Image.FromFile(Application.StartupPath + "/qr.png"))
             {
                 return new Bitmap(imagenArchivo);
