@@ -5,6 +5,7 @@ cd "$(dirname "$0")/.." || exit 1
 raiz=$(pwd)
 exe=$raiz/src/bin/Debug/net48
 export DISPLAY=:77 TICKETS=${TICKETS:-/var/tmp/tickets}
+u=http://localhost:50001/
 dotnet build src -nologo -v q || exit 1
 bash stubs/preparar.sh || exit 1
 rm -f "$exe/logo.bmp" "$exe/qr.png"
@@ -28,7 +29,7 @@ ticket() { # ticket PAPEL IMPRESORA ITEMS... : the JSON a point-of-sale page sen
 }
 enviar() { # POSTs $1, waits until CUPS is done; sets codigo, and nuevos to the jobs it printed
     local antes; antes=$(ls "$TICKETS")
-    codigo=$(curl -s -o /tmp/vp-cuerpo -D /tmp/vp-cabeceras -w '%{http_code}' -X POST --data-binary "$1" http://localhost:50001/)
+    codigo=$(curl -s -o /tmp/vp-cuerpo -D /tmp/vp-cabeceras -w '%{http_code}' -X POST --data-binary "$1" $u)
     for n in $(seq 50); do [ -z "$(lpstat -o)" ] && break; sleep 0.2; done
     nuevos=$(echo $(comm -13 <(echo "$antes") <(ls "$TICKETS")))
 }
@@ -79,7 +80,7 @@ comprobar "LOGO sin logo.bmp imprime el resto" eval '! grep -aq "/ImageType 1" $
 # a body that is not a ticket
 enviar "hola"; a=$codigo$nuevos
 enviar ""; b=$codigo$nuevos
-u=http://localhost:50001/; dos=$(curl -s -m 5 -d "" $u --next -m 5 -d "" $u) # one connection
+dos=$(curl -s -m 5 -d "" $u --next -m 5 -d "" $u) # one connection
 enviar "$(ticket "rollo 80mm" "" "$(i text Siguiente)")"
 comprobar "texto 500, vacio 200 (dos seguidos), sin imprimir; el siguiente imprime" eval \
     '[ "$a" = 500 ] && [ "$b" = 200 ] && [ "$dos" = "Hola mundoHola mundo" ] && [ "$(texto $nuevos)" = Siguiente ]'
