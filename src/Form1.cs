@@ -248,7 +248,7 @@ namespace VectorPrint2024
                     string arreglo = "";
                     if (texto.Length == 3)
                     {
-                        anchomax = (int)ancho - ((int)e.Graphics.MeasureString(texto[2], font).Width) - startX;
+                        anchomax = ancho - ((int)e.Graphics.MeasureString(texto[2], font).Width) - startX;
                         e.Graphics.DrawString(texto[0], font, Brushes.Black, 0, yPos, new StringFormat());
                         e.Graphics.DrawString(texto[2], font, Brushes.Black, ancho - e.Graphics.MeasureString(texto[2], font).Width, yPos, new StringFormat());
 
